@@ -1,0 +1,78 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using System.Net.Http;
+
+#pragma warning disable CS1591, CS0649, CS0169, CS3003, CS1998
+#pragma warning disable CA1035, CA1816, CA1707, CA1031, CA1063, CA1062, CA1419, CA1822, CA1819, CA1720
+#pragma warning disable CA2211, CA1401, CA1069, CA1416, CA1310, CA1854, CA2007, CA1305, CA2000, CA1849
+
+namespace ValsaNix
+{
+    /// <summary>
+    /// Логика взаимодействия для MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+
+        /// <summary>
+        /// Fills NewsPanel from the feed's "all" array and LastPostPanel from its "exlusion_2"
+        /// array; controls are appended, so a second call adds duplicates.
+        /// </summary>
+        private async Task GenInterface_NewsPanel()
+        {
+            try
+            {
+                using (HttpClient client = new HttpClient())
+                {
+                    //json
+                    dynamic Json = JObject.Parse(await client.GetStringAsync(domain + "cache/news_launcher.json"));
+                    for (int i = 0; i < Json.all.Count; i++)
+                    {
+                        var el = Json.all[i];
+                        string title = el.title;
+                        // Titles over 180 characters keep their first 180 plus "...", making 183
+                        // at most; a null title throws here.
+                        if (title.Length > 180)
+                            title = title.Substring(0, 180) + "...";
+                        ToggleButton tb = new ToggleButton();
+                        // Tag holds the topic URL for the click handler, e.g. tid 42 gives domain
+                        // + "forum/index.php?showtopic=42".
+                        tb.Tag = domain+ "forum/index.php?showtopic="+el.tid;
+                        tb.Content = title;
+                        tb.ToolTip = el.start_date;
+                        tb.Style = this.Resources["news_games"] as Style;
+                        // Both Checked and Unchecked go to the same handler, so every click
+                        // reaches it whichever way the toggle flips.
+                        tb.Checked += new RoutedEventHandler(BottomMenu_ClickOnItem);
+                        tb.Unchecked += new RoutedEventHandler(BottomMenu_ClickOnItem);
+                        NewsPanel.Children.Add(tb);
+                    }
+
+                    for (int i = 0; i < Json.exlusion_2.Count; i++)
+                    {
+                        var el = Json.exlusion_2[i];
+                        string title = el.title;
+                        if (title.Length > 180)
+                            title = title.Substring(0, 180) + "...";
+
+                        ToggleButton tb = new ToggleButton();
+                        tb.Tag = domain + "forum/index.php?showtopic=" + el.tid;
+                        tb.Content = title;
+                        tb.ToolTip = el.start_date;
+                        tb.Style = this.Resources["news_games_2"] as Style;
+                        tb.Checked += new RoutedEventHandler(BottomMenu_ClickOnItem);
+                        tb.Unchecked += new RoutedEventHandler(BottomMenu_ClickOnItem);
+                        LastPostPanel.Children.Add(tb);
+                    }
+
+                }
+            }
+            catch { }
+        }
+    }
+}
