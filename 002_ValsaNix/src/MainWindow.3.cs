@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Helper.FileWorking;
 using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -8,8 +7,6 @@ using System.Security.Cryptography;
 using System.Net.NetworkInformation;
 using System.Windows.Media.Imaging;
 using System.Media;
-using ValsaNix.Sources;
-using Helper.Logger;
 using Microsoft.CSharp.RuntimeBinder;
 
 namespace ValsaNix

@@ -5,20 +5,11 @@ using System.Windows.Controls.Primitives;
 using System.Diagnostics;
 using System.IO.Compression;
 using Microsoft.CSharp.RuntimeBinder;
-using Click_Launcher.menu;
 
 namespace ValsaNix
 {
     public partial class MainWindow : Window
     {
-
-        #region Переменные
-
-        public static string update_server_adress;
-
-
-
-        #endregion
 
         #region Предварительная обработка данных
 

@@ -13,11 +13,11 @@ namespace ValsaNix
     public partial class MainWindow : Window
     {
         public static object News;
-        public static object Json;
+        public static dynamic Json;
         public static string news_1__link;
         public static string news_2__link;
         public static string news_3__link;
-        public object user_data; // Может быть в любой момент = null. использовать перед проверкой !
+        public dynamic user_data; // Может быть в любой момент = null. использовать перед проверкой !
 
         private volatile bool cleaningOldFolders;
         private const string FilePath = "selected_channel.txt";
@@ -25,43 +25,6 @@ namespace ValsaNix
         private long percent;
         private long lenght_zip;
 
-        internal Grid FormLauncher;
-        internal StackPanel LeftMenu;
-        internal StackPanel TopMenu;
-        internal TextBlock TestText;
-        internal Border youtube_video;
-        internal StackPanel NewsPanel;
-        internal StackPanel LastPostPanel;
-        internal StackPanel BottomMenu;
-        internal StackPanel SocialMenu;
-        internal Grid ControlGame_wop;
-        internal Grid grid_btn_authorization;
-        internal Grid grid_select_account_and_exit;
-        internal Button btnAccount;
-        internal TextBlock text_btn_select_account;
-        internal Image btn_select_accounts_img;
-        internal Image btn_select_accounts_img_web;
-        internal System.Windows.Controls.Primitives.Popup popupAccount;
-        internal ItemsControl AccountItemsControl;
-        internal Button Button_Game;
-        internal Button Button_Settings;
-        internal Button btn_select_canal;
-        internal TextBlock text_btn_select_canal;
-        internal Button btn_select_lang;
-        internal TextBlock text_btn_select_lang;
-        internal TextBlock TextBTN;
-        internal System.Windows.Documents.Run link_support;
-        internal System.Windows.Documents.Run reinstall;
-        internal TextBlock text_domain;
-        internal TextBlock text_channel;
-        internal Grid MenuAccount;
-        internal Grid pop_up;
-        internal Grid clouse_pop_up;
-        internal StackPanel StackPopUp;
-        internal Grid install_game;
-        internal TextBlock InstallTitle;
-        internal TextBlock InstallDesc;
-        internal ProgressBar InstallProgressBar;
 
         /// <summary>
         /// Races the two regional servers and keeps whichever answers first with a success status.
