@@ -66,5 +66,10 @@ namespace ValsaNix
                 }
             });
         }
+
+        private void btn_select_lang_Click(object sender, RoutedEventArgs e)
+        {
+            text_btn_select_lang.Text = text_btn_select_lang.Text == "Язык: RU" ? "Язык: EN" : "Язык: RU";
+        }
     }
 }

@@ -28,6 +28,27 @@ namespace ValsaNix
                 popupAccount.IsOpen = false;
             }
         }
+
+        /// <summary>
+        /// Opens the account list; with no game account the portal opens, where one is created.
+        /// </summary>
+        private void btnAccount_Click(object sender, RoutedEventArgs e)
+        {
+            if (AccountItemsControl.Items.Count == 0)
+                System.Diagnostics.Process.Start(domain);
+            else
+                popupAccount.IsOpen = true;
+        }
+
+        private void extra_checkbox_Checked(object sender, RoutedEventArgs e)
+        {
+            DownloadDllAsync();
+        }
+
+        private void extra_checkbox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            DeleteDll();
+        }
         private async void GenInterface_ExtraCheckbox()
         {
             string dllPath = games_dir + "\\" + Json.games[game_id].name + "\\system\\d3d8.dll"; // Локальный путь сохранения DLL

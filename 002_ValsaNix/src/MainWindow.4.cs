@@ -226,5 +226,15 @@ namespace ValsaNix
             else
                 MenuAccount.Visibility = Visibility.Hidden;
         }
+
+        private void Button_Game_Click(object sender, RoutedEventArgs e)
+        {
+            game_path = games_dir + "\\" + Json.games[game_id].name + "\\";
+            ftp_path = update_server_adress + "games/" + Json.games[game_id].name + "/";
+            if ((string)Button_Game.Tag == "Install")
+                InstallGame();
+            else if ((string)Button_Game.Tag == "RunUpdateAndGame")
+                RunUpdateAndGame();
+        }
     }
 }

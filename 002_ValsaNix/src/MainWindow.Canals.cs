@@ -57,5 +57,19 @@ namespace ValsaNix
             }
         }
 
+        /// <summary>
+        /// Moves to the next channel of the game (after the last, the first) and saves its index
+        /// for LoadChannelSelection.
+        /// </summary>
+        private async void btn_select_canal_Click(object sender, RoutedEventArgs e)
+        {
+            var channels = Json.games[game_id].proxy;
+            if (channels == null || channels.Count == 0)
+                return;
+            currentChannelIndex = (currentChannelIndex + 1) % channels.Count;
+            File.WriteAllText(FilePath, currentChannelIndex.ToString());
+            await UpdateCurrentChannelPing();
+        }
+
     }
 }

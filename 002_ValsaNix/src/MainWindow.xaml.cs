@@ -89,5 +89,21 @@ namespace ValsaNix
                 grid_select_account_and_exit.Visibility = Visibility.Hidden;
             }
         }
+
+        private async void btn_authorization_Click(object sender, RoutedEventArgs e)
+        {
+            await GetUserJson();
+        }
+
+        /// <summary>
+        /// Signs out: the saved sign-in goes, and the login button comes back.
+        /// </summary>
+        private void btn_exit_Click(object sender, RoutedEventArgs e)
+        {
+            DelFile(System.IO.Path.Combine(cur_dir + @"\data\" + Json.games[game_id].name, "data.json"));
+            user_data = null;
+            grid_btn_authorization.Visibility = Visibility.Visible;
+            grid_select_account_and_exit.Visibility = Visibility.Hidden;
+        }
     }
 }
