@@ -239,9 +239,6 @@ namespace ValsaNix
                 
                 // NewsPanel - where anons news and progress bar
                 NewsPanel.Children.Clear();
-                GenInterface_NewsPanel();
-                // Runs after GenInterface_NewsPanel, so the news goes into the freshly built
-                // panel.
                 RefreshNewsPanel(); // Gen the news
 
                 // youtube_video - is it current video at youtube ?
