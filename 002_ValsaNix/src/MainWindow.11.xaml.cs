@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO.Compression;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,7 +23,7 @@ namespace ValsaNix
             string password = crypt[0];
             string user = crypt[1];
 
-            parameters += " tom:" + password + "," + user;
+            parameters += " " + QuoteArgument("tom:" + password + "," + user);
 
 
             if (user_data?.accounts != null)
@@ -35,13 +37,13 @@ namespace ValsaNix
                     if (name == selected_name)
                     {
                         string pass = (string)DecryptKey(i.password.ToString());
-                        parameters = " tom:" + password + "," + user + "," + name + "," + pass;
+                        parameters = " " + QuoteArgument("tom:" + password + "," + user + "," + name + "," + pass);
                         break;
                     }
                     else if (cha_name == selected_name)
                     {
                         string pass = (string)DecryptKey(i.password.ToString());
-                        parameters = string.Format(" tom:{0},{1},{2},{3},{4}", password, user, name, pass, (object)i.cha_name);
+                        parameters = " " + QuoteArgument(string.Format("tom:{0},{1},{2},{3},{4}", password, user, name, pass, (object)i.cha_name));
                         break;
                     }
                 }
@@ -58,13 +60,32 @@ namespace ValsaNix
             {
                 try
                 {
-                    Cmd("start system\\Game.exe gqsvxipnq" + parameters, 0);
+                    Process.Start(new ProcessStartInfo(game_path + "system\\Game.exe", "gqsvxipnq" + parameters) { WorkingDirectory = game_path, UseShellExecute = false });
                 }
                 catch (Exception)
                 {
-                    Cmd("start system\\Game.exe gqsvxipnq" + parameters, 0);
+                    try
+                    {
+                        Process.Start(new ProcessStartInfo(game_path + "system\\Game.exe", "gqsvxipnq" + parameters) { WorkingDirectory = game_path, UseShellExecute = false });
+                    }
+                    catch (Exception)
+                    {
+                        // Without a shell nothing else reports a game that can't start.
+                        Trabl("#RG001");
+                    }
                 }
             });
+        }
+
+        /// <summary>
+        /// One argument of the game's command line: as it is when it holds no space, tab or quote,
+        /// else in quotes, with each quote escaped and the backslashes before it or at the end doubled.
+        /// </summary>
+        private static string QuoteArgument(string arg)
+        {
+            if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+                return arg;
+            return "\"" + Regex.Replace(Regex.Replace(arg, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
         }
 
         private void btn_select_lang_Click(object sender, RoutedEventArgs e)

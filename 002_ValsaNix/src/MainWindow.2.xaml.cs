@@ -43,7 +43,7 @@ namespace ValsaNix
                 await Task.Delay(1000);
                 try
                 {
-                    byte[] jsonData = client.DownloadData(json_link);
+                    byte[] jsonData = await client.DownloadDataTaskAsync(json_link);
                     user_json = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(jsonData));
                 }
                 catch (WebException){}
@@ -53,6 +53,7 @@ namespace ValsaNix
                 // loop.
                 if (user_json != null && ((dynamic)user_json).unix.ToString() == unix.ToString()) break; 
             }
+            client.Dispose();
 
             List<string> Bags_Name_Account = new List<string>();
 

@@ -144,6 +144,15 @@ namespace ValsaNix
 
         private async void DownloadGameCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                Trabl("#DGC003");
+                games_working = 0;
+                install_game.Visibility = Visibility.Hidden;
+                Button_Game.Visibility = Visibility.Visible;
+                return;
+            }
+
             Button_Game.Visibility = Visibility.Hidden;
             install_game.Visibility = Visibility.Visible;
 
@@ -151,6 +160,8 @@ namespace ValsaNix
 
             string path_to_zip = game_path + "game.zip";
 
+            testtt = "";
+            percent = 0;
             Testt();
 
             FileInfo fileInfo = new FileInfo(path_to_zip);
@@ -173,6 +184,11 @@ namespace ValsaNix
                             {
                             }
 
+                            if (!IsInsideGamePath(game_path + entry.FullName))
+                            {
+                                continue;
+                            }
+
                             try
                             {
                                 DelFile(game_path + entry.FullName);
@@ -182,7 +198,9 @@ namespace ValsaNix
                             {
                             }
 
-                            ZipFileExtensions.ExtractToFile(entry, game_path + entry.FullName);
+                            // A directory entry has no name; its folder was made above.
+                            if (entry.Name != "")
+                                ZipFileExtensions.ExtractToFile(entry, game_path + entry.FullName);
                         }
                     }
                 }

@@ -138,24 +138,6 @@ namespace ValsaNix
         }
 
         /// <summary>
-        /// Runs "cmd.exe /c command" without a window in game_path; wait is how many ms to wait
-        /// for it to end, 0: do not wait.
-        /// </summary>
-        public static void Cmd(string command, int wait)
-        {
-            Process process = Process.Start(new ProcessStartInfo
-            {
-                FileName = "cmd.exe",
-                Arguments = "/c " + command,
-                WorkingDirectory = game_path,
-                UseShellExecute = false,
-                CreateNoWindow = true
-            });
-            if (wait > 0)
-                process.WaitForExit(wait);
-        }
-
-        /// <summary>
         /// When settings.json names another launcher version, downloads the new ValsaNix.exe and
         /// hands it to Updater.exe, which ends this process, replaces its file and starts it.
         /// </summary>

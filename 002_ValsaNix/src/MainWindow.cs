@@ -40,10 +40,11 @@ namespace ValsaNix
                     http.Timeout = TimeSpan.FromSeconds(3);
                     var ru = http.GetAsync(domain_ru + "cache/news_launcher.json");
                     var en = http.GetAsync(domain_en + "cache/news_launcher.json");
-                    // WhenAny returns as soon as one request ends, even if it failed. The other
-                    // may still be pending, so its IsCompleted check below can be false when it
-                    // would have succeeded a moment later.
-                    Task.WhenAny(ru, en).Wait();
+                    // WhenAny returns as soon as one request ends. When that one failed, the
+                    // other is waited for too, so a working server is not passed over.
+                    var first = Task.WhenAny(ru, en).Result;
+                    if (first.IsFaulted || first.IsCanceled || !first.Result.IsSuccessStatusCode)
+                        Task.WhenAny(first == ru ? en : ru).Wait();
                     // RU is checked first, so if both have finished successfully RU wins
                     // regardless of which arrived first.
                     if (ru.IsCompleted && !ru.IsFaulted && !ru.IsCanceled && ru.Result.IsSuccessStatusCode)
@@ -58,8 +59,8 @@ namespace ValsaNix
                         domain = domain_en;
                         return domain_en;
                     }
-                    // Neither request succeeded by the time the first ended: falls back to a
-                    // blocking download from RU with no 3-second limit.
+                    // Neither request succeeded: falls back to a blocking download from RU with
+                    // no 3-second limit.
                     News = JsonConvert.DeserializeObject(new WebClient().DownloadString(domain_ru + "cache/news_launcher.json"));
                     domain = domain_ru;
                     return domain_ru;
@@ -88,7 +89,9 @@ namespace ValsaNix
                     http.Timeout = TimeSpan.FromSeconds(3);
                     var ru = http.GetAsync(update_server_adress_ru + "settings.json");
                     var en = http.GetAsync(update_server_adress_en + "settings.json");
-                    Task.WhenAny(ru, en).Wait();
+                    var first = Task.WhenAny(ru, en).Result;
+                    if (first.IsFaulted || first.IsCanceled || !first.Result.IsSuccessStatusCode)
+                        Task.WhenAny(first == ru ? en : ru).Wait();
                     if (ru.IsCompleted && !ru.IsFaulted && !ru.IsCanceled && ru.Result.IsSuccessStatusCode)
                     {
                         Json = JsonConvert.DeserializeObject(ru.Result.Content.ReadAsStringAsync().Result);

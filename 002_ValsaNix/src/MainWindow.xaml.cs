@@ -40,8 +40,9 @@ namespace ValsaNix
                 // The saved key names a per-user file on the server; its download stands in for
                 // asking whether the sign-in is valid.
                 string url = $@"{domain}cache/auth/{user_dd.key}.json";
-                WebClient webc = new WebClient();
-                byte[] res = webc.DownloadData(url);
+                byte[] res;
+                using (WebClient webc = new WebClient())
+                    res = webc.DownloadData(url);
                 string res2 = Encoding.UTF8.GetString(res);
                 dynamic res_data = JsonConvert.DeserializeObject(res2);
                 // A missing "unix" field means the server no longer holds this sign-in, so it is
