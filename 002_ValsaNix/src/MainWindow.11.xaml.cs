@@ -55,18 +55,19 @@ namespace ValsaNix
                 locale = "EN";
             }
             parameters += " locale:" + locale;
+            var game_start = new ProcessStartInfo(game_path + "system\\Game.exe", "gqsvxipnq" + parameters) { WorkingDirectory = game_path, UseShellExecute = false };
 
             await Task.Run(() =>
             {
                 try
                 {
-                    Process.Start(new ProcessStartInfo(game_path + "system\\Game.exe", "gqsvxipnq" + parameters) { WorkingDirectory = game_path, UseShellExecute = false });
+                    Process.Start(game_start);
                 }
                 catch (Exception)
                 {
                     try
                     {
-                        Process.Start(new ProcessStartInfo(game_path + "system\\Game.exe", "gqsvxipnq" + parameters) { WorkingDirectory = game_path, UseShellExecute = false });
+                        Process.Start(game_start);
                     }
                     catch (Exception)
                     {
