@@ -8,9 +8,9 @@ using Xunit;
 [SupportedOSPlatform("linux")]
 public class UpdaterTests
 {
-    // tests/bin/<Configuration>/net10.0/ -> 001_Updater/bin/<Configuration>/net48/Updater.exe
+    // tests/bin/<Configuration>/net10.0/ -> Updater/bin/<Configuration>/net48/Updater.exe
     static readonly string UpdaterExe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..",
-        "001_Updater", "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net48", "Updater.exe"));
+        "Updater", "bin", new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net48", "Updater.exe"));
 
     static int RunUpdater(string dir, params string[] args)
     {
