@@ -20,18 +20,18 @@ namespace ValsaNix
             {
                 // A missing game entry or null field throws here and goes to the message box.
                 link_support.Tag = Json.games[game_id].support.ToString();
-                var bm = Json.games[game_id].bottom_menu;
-                for (int i = 0; bm.Count > i; i++)
+                var bottom_menu = Json.games[game_id].bottom_menu;
+                for (int i = 0; bottom_menu.Count > i; i++)
                 {
-                    var wpmi = new TextBlock()
+                    var link = new TextBlock()
                     {
-                        Text = bm[i].title.ToString().ToUpper(),
-                        Tag = bm[i].link.ToString()
+                        Text = bottom_menu[i].title.ToString().ToUpper(),
+                        Tag = bottom_menu[i].link.ToString()
                     };
-                    wpmi.Style = Resources["link_bottom_menu"] as Style;
-                    wpmi.MouseLeftButtonDown += BottomMenu_ClickOnItem;
+                    link.Style = Resources["link_bottom_menu"] as Style;
+                    link.MouseLeftButtonDown += BottomMenu_ClickOnItem;
                     // Entries added before a failure stay in the bar.
-                    BottomMenu.Children.Add(wpmi);
+                    BottomMenu.Children.Add(link);
                 }
             }
             catch (Exception)

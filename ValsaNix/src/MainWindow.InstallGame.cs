@@ -55,14 +55,14 @@ namespace ValsaNix
         {
             if (Json.games[game_id].active == "0")
             {
-                List<string[]> _param = new List<string[]>
+                List<string[]> popUp = new List<string[]>
                 {
                     new[]{"pop_up__title","Игра недоступна"},
                     new[]{"pop_up__text","На данный момент игру установить нельзя. Следите за новостями."},
                     new[]{"pop_up__desc","Лаунчер находится на открытом beta - тестировании. Если вы столкнулись с проблемой, пожалуйста, напишите нам в Поддержку."}
                 };
  
-                GenPopUp(_param);
+                GenPopUp(popUp);
             }
 
             else
@@ -124,11 +124,11 @@ namespace ValsaNix
             InstallDesc.Text = $"{BytesToString(e.BytesReceived)} / {BytesToString(e.TotalBytesToReceive)}";
         }
 
-        private async void Testt()
+        private async void ShowUnpackProgress()
         {
-            if (testtt != "STOP PROC")
+            if (unpack_status != "STOP PROC")
             {
-                InstallDesc.Text = testtt ?? "";
+                InstallDesc.Text = unpack_status ?? "";
 
                 if (percent > 0 && lenght_zip > 0)
                 {
@@ -138,7 +138,7 @@ namespace ValsaNix
 
                 await Task.Run(() => { Thread.Sleep(50); });
 
-                Testt();
+                ShowUnpackProgress();
             }
         }
 
@@ -160,9 +160,9 @@ namespace ValsaNix
 
             string path_to_zip = game_path + "game.zip";
 
-            testtt = "";
+            unpack_status = "";
             percent = 0;
-            Testt();
+            ShowUnpackProgress();
 
             FileInfo fileInfo = new FileInfo(path_to_zip);
 
@@ -177,7 +177,7 @@ namespace ValsaNix
                         {
                             try
                             {
-                                testtt = "(" + BytesToString(entry.CompressedLength) + ") " + entry.Name;
+                                unpack_status = "(" + BytesToString(entry.CompressedLength) + ") " + entry.Name;
                                 percent += entry.CompressedLength;
                             }
                             catch (Exception)
@@ -223,7 +223,7 @@ namespace ValsaNix
                 }
             });
 
-            testtt = "STOP PROC";
+            unpack_status = "STOP PROC";
 
             InstallTitle.Text = "";
             InstallDesc.Text = "";
@@ -237,7 +237,7 @@ namespace ValsaNix
             Button_Game.Visibility = Visibility.Visible;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Button_Settings_Click(object sender, RoutedEventArgs e)
         {
             if (MenuAccount.Visibility == Visibility.Hidden)
                 MenuAccount.Visibility = Visibility.Visible;

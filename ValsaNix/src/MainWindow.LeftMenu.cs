@@ -13,10 +13,11 @@ namespace ValsaNix
         #region Object
         #region private object
         /// <summary>
-        /// Builds one toggle button per game in Json.games; the button whose index equals e gets
-        /// the active style and sets game_id. An e outside the list leaves game_id unchanged.
+        /// Builds one toggle button per game in Json.games; the button whose index equals game_index
+        /// gets the active style and sets game_id. A game_index outside the list leaves game_id
+        /// unchanged.
         /// </summary>
-        private async void GenInterface_LeftMenu(int e)
+        private async void GenInterface_LeftMenu(int game_index)
         {
             // Awaiting an empty task lets the method yield once. The loop below still runs on the
             // UI thread, which adding controls requires.
@@ -29,7 +30,7 @@ namespace ValsaNix
                 {
                     
                     String sourceStyle = "change_game_test";
-                    if (i == e)
+                    if (i == game_index)
                     {
                         game_id = i;
                         sourceStyle = "change_game_test_active";

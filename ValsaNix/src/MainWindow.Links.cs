@@ -19,33 +19,33 @@ namespace ValsaNix
             dynamic attachment = news.attachments[0];
             // Default picture, kept for any attachment type other than video, photo or link;
             // update_server_adress must end with a slash for the path to join.
-            string nIMG = update_server_adress + "res/img_news.png";
+            string image_url = update_server_adress + "res/img_news.png";
 
             if (attachment.type == "video")
             {
                 var image = attachment.video.image;
                 // Index 2 assumes the attachment lists at least three image sizes; a shorter list
                 // throws at runtime instead of falling back to the default picture.
-                nIMG = image[2].url;
+                image_url = image[2].url;
             }
             else
             {
                 if (attachment.type == "photo")
                 {
                     var sizes = attachment.photo.sizes;
-                    nIMG = sizes[2].url;
+                    image_url = sizes[2].url;
                 }
                 else
                 {
                     if (attachment.type == "link")
                     {
                         var sizes = attachment.link.photo.sizes;
-                        nIMG = sizes[2].url;
+                        image_url = sizes[2].url;
                     }
                 }
             }
 
-            return nIMG;
+            return image_url;
         }
 
         public void BottomMenu_ClickOnItem(object sender, EventArgs eventArgs)

@@ -30,10 +30,10 @@ namespace ValsaNix
                 using (HttpClient client = new HttpClient())
                 {
                     //json
-                    dynamic Json = JObject.Parse(await client.GetStringAsync(domain + "cache/news_launcher.json"));
-                    for (int i = 0; i < Json.all.Count; i++)
+                    dynamic news = JObject.Parse(await client.GetStringAsync(domain + "cache/news_launcher.json"));
+                    for (int i = 0; i < news.all.Count; i++)
                     {
-                        var el = Json.all[i];
+                        var el = news.all[i];
                         string title = el.title;
                         // Titles over 180 characters keep their first 180 plus "...", making 183
                         // at most; a null title throws here.
@@ -53,9 +53,9 @@ namespace ValsaNix
                         NewsPanel.Children.Add(tb);
                     }
 
-                    for (int i = 0; i < Json.exlusion_2.Count; i++)
+                    for (int i = 0; i < news.exlusion_2.Count; i++)
                     {
-                        var el = Json.exlusion_2[i];
+                        var el = news.exlusion_2[i];
                         string title = el.title;
                         if (title.Length > 180)
                             title = title.Substring(0, 180) + "...";

@@ -93,11 +93,11 @@ namespace ValsaNix
 					pop_up_event.Add(new String[] { "pop_up__desc", "Лаунчер находится на открытом beta - тестировании. Если вы столкнулись с проблемой, пожалуйста, напишите нам в Поддержку." });
 					GenPopUp(pop_up_event);
 				}else{
-					ToggleButton i = (ToggleButton)sender;
+					ToggleButton btn = (ToggleButton)sender;
 					// Uid holds the game index as text; Convert.ToInt32 throws if it is not a
 					// number.
-					this.DataContext = Bind.GetBind(Convert.ToInt32(i.Uid));
-					GenInterface(Convert.ToInt32(i.Uid));
+					this.DataContext = Bind.GetBind(Convert.ToInt32(btn.Uid));
+					GenInterface(Convert.ToInt32(btn.Uid));
 				}
 			}
 		}

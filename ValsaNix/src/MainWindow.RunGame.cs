@@ -19,31 +19,31 @@ namespace ValsaNix
 
             var selected_name = text_btn_select_account.Text;
 
-            string[] crypt = ((string)Json.games[game_id].proxy[this.currentChannelIndex].ip).Split(':');
-            string password = crypt[0];
-            string user = crypt[1];
+            string[] address = ((string)Json.games[game_id].proxy[this.currentChannelIndex].ip).Split(':');
+            string host = address[0];
+            string port = address[1];
 
-            parameters += " " + QuoteArgument("tom:" + password + "," + user);
+            parameters += " " + QuoteArgument("tom:" + host + "," + port);
 
 
             if (user_data?.accounts != null)
             {
-                foreach (var i in user_data.accounts)
+                foreach (var account in user_data.accounts)
                 {
-                    string name = (string)DecryptKey(i.login.ToString());
-                    string cha_name = name + ": " + i.cha_name;
+                    string name = DecryptKey(account.login.ToString());
+                    string account_label = name + ": " + account.cha_name;
 
 
                     if (name == selected_name)
                     {
-                        string pass = (string)DecryptKey(i.password.ToString());
-                        parameters = " " + QuoteArgument("tom:" + password + "," + user + "," + name + "," + pass);
+                        string pass = DecryptKey(account.password.ToString());
+                        parameters = " " + QuoteArgument("tom:" + host + "," + port + "," + name + "," + pass);
                         break;
                     }
-                    else if (cha_name == selected_name)
+                    else if (account_label == selected_name)
                     {
-                        string pass = (string)DecryptKey(i.password.ToString());
-                        parameters = " " + QuoteArgument(string.Format("tom:{0},{1},{2},{3},{4}", password, user, name, pass, (object)i.cha_name));
+                        string pass = DecryptKey(account.password.ToString());
+                        parameters = " " + QuoteArgument(string.Format("tom:{0},{1},{2},{3},{4}", host, port, name, pass, (object)account.cha_name));
                         break;
                     }
                 }

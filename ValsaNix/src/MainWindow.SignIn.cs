@@ -55,19 +55,19 @@ namespace ValsaNix
             }
             client.Dispose();
 
-            List<string> Bags_Name_Account = new List<string>();
+            List<string> account_labels = new List<string>();
 
             foreach (var account in user_json.accounts)
             {
-                string bagInfo = DecryptKey(account.login.ToString());
+                string account_label = DecryptKey(account.login.ToString());
                 // The character name is appended only when it is non-empty, for example "login:
                 // name".
                 if (account.cha_name.ToString() != "")
                 {
-                    bagInfo += ": " + account.cha_name.ToString(); 
+                    account_label += ": " + account.cha_name.ToString(); 
                 }
 
-                Bags_Name_Account.Add(bagInfo); 
+                account_labels.Add(account_label); 
             }
 
             text_btn_select_account.Text = "Аккаунт";
@@ -76,14 +76,14 @@ namespace ValsaNix
 
             // With no game accounts, the same button offers account creation and switches to the
             // web icon.
-            if (Bags_Name_Account.Count == 0)
+            if (account_labels.Count == 0)
             {
                 text_btn_select_account.Text = "Создать игровой аккаунт";
                 btn_select_accounts_img.Visibility = Visibility.Hidden;
                 btn_select_accounts_img_web.Visibility = Visibility.Visible;
             }
 
-            AccountItemsControl.ItemsSource = Bags_Name_Account;
+            AccountItemsControl.ItemsSource = account_labels;
 
             user_data = user_json; //сохраняем
             var data = new Auth<string>(key);

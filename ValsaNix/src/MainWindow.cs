@@ -126,7 +126,7 @@ namespace ValsaNix
             return JsonConvert.DeserializeObject(System.Text.Encoding.UTF8.GetString(web_request.DownloadData(link_api ?? "")));
         }
         
-        private string testtt = "";
+        private string unpack_status = "";
 
         public MainWindow()
         {
@@ -212,13 +212,13 @@ namespace ValsaNix
                 text_btn_select_canal.Text = "Канал: " + title + " (недоступен)";
         }
 
-        private void GenInterface(int e)
+        private void GenInterface(int game_index)
         {
             try
             {
                 // LeftMenu - menu - Select
                 LeftMenu.Children.Clear();
-                GenInterface_LeftMenu(e); // int e - id_type of Game
+                GenInterface_LeftMenu(game_index);
 
                 // Extra_ckeckbox 
                 GenInterface_ExtraCheckbox();

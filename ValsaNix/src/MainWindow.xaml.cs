@@ -24,9 +24,9 @@ namespace ValsaNix
         /// </summary>
         private async Task GenInterface_Authorization()
         {
-            string var_patch = cur_dir + @"\data\" + Json.games[game_id].name;
-            CreateFolder(var_patch);
-            string data_path = System.IO.Path.Combine(var_patch, "data.json");
+            string data_folder = cur_dir + @"\data\" + Json.games[game_id].name;
+            CreateFolder(data_folder);
+            string data_path = System.IO.Path.Combine(data_folder, "data.json");
             if (!File.Exists(data_path))
             {
                 grid_btn_authorization.Visibility = Visibility.Visible;
@@ -36,10 +36,10 @@ namespace ValsaNix
             try
             {
                 string data_text = Encoding.UTF8.GetString(File.ReadAllBytes(data_path));
-                dynamic user_dd = JsonConvert.DeserializeObject(data_text);
+                dynamic saved_auth = JsonConvert.DeserializeObject(data_text);
                 // The saved key names a per-user file on the server; its download stands in for
                 // asking whether the sign-in is valid.
-                string url = $@"{domain}cache/auth/{user_dd.key}.json";
+                string url = $@"{domain}cache/auth/{saved_auth.key}.json";
                 byte[] res;
                 using (WebClient webc = new WebClient())
                     res = webc.DownloadData(url);
