@@ -27,7 +27,7 @@ namespace ValsaNix
             string pre_address = MainWindow.update_server_adress;
             // Colours are "#AARRGGBB", so game_color and forms_color must be six hex digits with
             // no "#". The prefix is alpha: 66 = 102/255 ≈ 40%, 1A = 26/255 ≈ 10%.
-            Bind bind = new Bind
+            return new Bind
             {
                 GameName = games[game_index].name,
                 GameBg = pre_address + "games/" + games[game_index].name + "/launcher_resource/" + games[game_index].bg_img,
@@ -41,7 +41,6 @@ namespace ValsaNix
                 FormColor_opacity_2 = "#B3" + games[game_index].forms_color, // 70%
                 FormColor_opacity_3 = "#66" + games[game_index].forms_color // 40%
             };
-            return bind;
             
         }
     }

@@ -67,7 +67,7 @@ namespace ValsaNix
 
             else
             {
-                CreateFolder(cur_dir + "/games");
+                CreateFolder(games_dir);
                 
                 games_working = 1;
 

@@ -60,8 +60,7 @@ namespace ValsaNix
             // Tag carries the action name.
             await System.Threading.Tasks.Task.Run(()=> { });
 
-            var game_dir = Directory.Exists(games_dir + @"\" + Json.games[game_id].name);
-            if (!game_dir)
+            if (!Directory.Exists(games_dir + @"\" + Json.games[game_id].name))
             {
   
                 Button_Game.Content = "Установить";

@@ -50,11 +50,10 @@ namespace ValsaNix
 
         public void BottomMenu_ClickOnItem(object sender, EventArgs eventArgs)
         {
-            string obj = sender.GetType().ToString();
             // The match is on the exact runtime type name, so a subclass of any of these controls
             // (for example a ToggleButton-derived CheckBox or RadioButton) falls through to the
             // default branch.
-            switch (obj)
+            switch (sender.GetType().ToString())
             {
                 case "System.Windows.Controls.TextBlock":
                     {

@@ -7,10 +7,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Http;
 
-#pragma warning disable CS1591, CS0649, CS0169, CS3003, CS1998
-#pragma warning disable CA1035, CA1816, CA1707, CA1031, CA1063, CA1062, CA1419, CA1822, CA1819, CA1720
-#pragma warning disable CA2211, CA1401, CA1069, CA1416, CA1310, CA1854, CA2007, CA1305, CA2000, CA1849
-
 namespace ValsaNix
 {
     /// <summary>

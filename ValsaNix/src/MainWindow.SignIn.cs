@@ -51,7 +51,7 @@ namespace ValsaNix
                 // The server file is accepted only when its unix field matches the timestamp sent
                 // in this request's key, so a cached file from an earlier sign-in does not end the
                 // loop.
-                if (user_json != null && ((dynamic)user_json).unix.ToString() == unix.ToString()) break; 
+                if (user_json != null && user_json.unix.ToString() == unix.ToString()) break; 
             }
             client.Dispose();
 
@@ -92,7 +92,7 @@ namespace ValsaNix
             // Window changes run on the UI dispatcher.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var window = (MainWindow)Application.Current.MainWindow;
+                var window = Application.Current.MainWindow;
 
                 // Minimizing and then restoring a window already in the normal state pulls it in
                 // front of the browser that was opened for sign-in.

@@ -184,7 +184,7 @@ namespace ValsaNix
         /// </summary>
         private async Task UpdateCurrentChannelPing()
         {
-            dynamic channels = ((dynamic)Json).games[game_id].proxy;
+            dynamic channels = Json.games[game_id].proxy;
             if (channels == null || channels.Count == 0)
                 return;
 

@@ -43,8 +43,7 @@ namespace ValsaNix
                 byte[] res;
                 using (WebClient webc = new WebClient())
                     res = webc.DownloadData(url);
-                string res2 = Encoding.UTF8.GetString(res);
-                dynamic res_data = JsonConvert.DeserializeObject(res2);
+                dynamic res_data = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(res));
                 // A missing "unix" field means the server no longer holds this sign-in, so it is
                 // treated like a failed check.
                 if (res_data == null || res_data.unix == null)
